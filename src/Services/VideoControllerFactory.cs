@@ -177,7 +177,7 @@ namespace Dranetia.Phoenix.Services.Video
             IReceiveStreamMessages messageReceiver,
             VideoConfiguration videoConfiguration)
         {
-            var streamingQuality = videoConfiguration.AvailableBandwidth.ConvertBandwidthToQuality();
+            var streamingQuality = new BandwidthToQualityConverter().ConvertBandwidthToQuality(videoConfiguration.AvailableBandwidth);
             var serializer = _container.Resolve<ISerenitySerializer>();
             var jpegPullController = new JpegPullController(
                 dataInterface, _clock, param.MakeCopy(), messageReceiver, streamingQuality, serializer);

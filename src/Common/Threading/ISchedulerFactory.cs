@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Dranetia.Phoenix.Common.Threading
+{
+    public interface ISchedulerFactory
+    {
+        TaskScheduler GetUIScheduler();
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dranetia.Phoenix.Common.Util
+{
+    public interface IMemoryManager
+    {
+    }
+}

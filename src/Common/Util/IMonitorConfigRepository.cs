@@ -1,0 +1,9 @@
+using System.Drawing;
+
+namespace Dranetia.Phoenix.Common.Util
+{
+    public interface IMonitorConfigRepository
+    {
+        Rectangle GetDecoderScreenBounds();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Dranetia.Phoenix.DataTypes.Enum
+{
+    public enum OperationStatus
+    {
+        InProgress,
+        Completed
+    }
+}

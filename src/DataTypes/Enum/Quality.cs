@@ -1,0 +1,9 @@
+namespace Dranetia.Phoenix.DataTypes.Enum
+{
+    public enum Quality
+    {
+        TwentyFive = 25,
+        Fifty = 50,
+        Ninety = 90
+    }
+}

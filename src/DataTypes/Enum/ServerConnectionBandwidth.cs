@@ -1,0 +1,14 @@
+namespace Dranetia.Phoenix.DataTypes.Enum
+{
+    public enum ServerConnectionBandwidth
+    {
+        Three,
+        Ten,
+        Fifty,
+        OneHundred,
+        FiveHundred,
+        OneMega,
+        FiveMega,
+        Unlimited
+    }
+}
