@@ -106,8 +106,15 @@ namespace Dranetia.Phoenix.Services.Tests
             _application.Errors.Clear();
 
             var noLive = new InMemoryDataInterface(EndPoint, StreamProtocol.STREAM_PROTOCOL_JPEG_UNICAST, false, liveAvailable: false);
-            Assert.Null(await CreateController(noLive, null).FramePullUri());
+            var noLiveController = CreateController(noLive, null);
+            Assert.Null(await noLiveController.FramePullUri());
             Assert.Equal(StreamError.LiveStreamNotAvailable, Assert.Single(_application.Errors).Error);
+            _application.Errors.Clear();
+
+            // A failed creation is not kept: the next action opens a session where playback now stands.
+            await noLiveController.Play(playback);
+            Assert.Empty(_application.Errors);
+            Assert.False(Assert.Single(noLive.Sessions).IsLive);
         }
 
         [Fact]

@@ -46,8 +46,16 @@ namespace Dranetia.Phoenix.Services.Video
 			_lastRequestPlayParameter = playParameter;
 
 			// Make sure the creation of the session has completed since that is likely getting called immediately after
-			// constructing this instance.
-			await CreateSessionTask;
+			// constructing this instance. A failed creation leaves no session, so the container counts as deleted.
+			try
+			{
+				await CreateSessionTask;
+			}
+			catch
+			{
+				IsDeleted = true;
+				throw;
+			}
 
 			if (_dataSession != null)
 			{
