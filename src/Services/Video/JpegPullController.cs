@@ -51,7 +51,7 @@ namespace Dranetia.Phoenix.Services.Video
 
 		public async Task<string> FramePullUri()
 		{
-			System.Uri framePullUri = null;
+			Uri framePullUri = null;
 			await CreateOrGetSession(session =>
 				{
 					framePullUri = session.DataLink;
@@ -234,15 +234,14 @@ namespace Dranetia.Phoenix.Services.Video
 
 		private SerenityCode GetSerenityCodeFromErrorMessage(HttpErrorMessage message)
 		{
-			const int code403 = 403;
-			if (message.StatusCode != code403)
+			if (message.StatusCode != (int)HttpStatusCode.Forbidden)
 			{
 				return SerenityCode.Unknown;
 			}
 
 			try
 			{
-				var error = _serenitySerializer.DeserializeError(((DetailedStreamErrorMessage) message).DebugInfo);
+				var error = _serenitySerializer.DeserializeError(message.DebugInfo);
 				return error.Code;
 			}
 			catch (Exception ex)
