@@ -122,8 +122,8 @@ namespace Dranetia.Phoenix.Services.PixelSearch
 
         private async Task<OperationStatus> RefreshStatus()
         {
-            var isComplete = await _pixelSearch.RefreshStatus();
-            if (isComplete == PixelSearchStatus.Complete)
+            var searchStatus = await _pixelSearch.RefreshStatus();
+            if (searchStatus == PixelSearchStatus.Complete)
             {
                 Status = OperationStatus.Completed;
             }
