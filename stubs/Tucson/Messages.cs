@@ -1,7 +1,6 @@
 // Stand-in for the stream messages of Tucson, the video renderer.
 using System.Threading.Tasks;
 using Functional.Option;
-using Dranetia.Phoenix.UI.Tucson.Core;
 
 namespace Dranetia.Phoenix.UI.Tucson.Core.Messages
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using NodaTime;
-using Dranetia.Phoenix.Common.Extensions;
 using Dranetia.Phoenix.Common.Logging;
 using Dranetia.Phoenix.DataTypes.Enum;
 using Dranetia.Phoenix.DataTypes.Extensions;
